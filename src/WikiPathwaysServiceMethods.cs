@@ -10,8 +10,8 @@ namespace WikiPathways
   public static class WikiPathwaysServiceMethods
   {
     /// <summary>
-    /// Service calls go to this fixed host, not to ServiceAddress, which is used only for the
-    /// online check and BaseAddress.
+    /// Default of ServicePrefix. Service calls go to ServicePrefix, not to ServiceAddress, which is
+    /// used only for the online check and BaseAddress.
     /// </summary>
     private const string PREFIX = "https://webservice.wikipathways.org/";
     private const string ListOrganismsMethodUri = "listOrganisms";
@@ -22,6 +22,12 @@ namespace WikiPathways
     private const string GetPathwayAsMethodUri = "index.php";
     private const string GetPathwayAsMethodQueryFormat = "?fileType={0}&pwId={1}&revision={2}&method=getPathwayAs";
     private static List<string> _organismList;
+
+    /// <summary>
+    /// Address that every service call is built from. Default value
+    /// "https://webservice.wikipathways.org/".
+    /// </summary>
+    public static string ServicePrefix { get; set; } = PREFIX;
 
     public static Uri GetListOrganismsMethodUri()
     {
@@ -127,8 +133,8 @@ namespace WikiPathways
 
     private static Uri CreateRelativeUri(string uriString)
     {
-      // Despite the name this always builds an absolute URI from PREFIX.
-      return new Uri(PREFIX + uriString, UriKind.Absolute);
+      // Despite the name this always builds an absolute URI from ServicePrefix.
+      return new Uri(ServicePrefix + uriString, UriKind.Absolute);
     }
 
     public static Uri GetGetPathwayAsMethodUri(string id, int revision, PathwayFormat format)
