@@ -27,6 +27,9 @@ namespace Example
         string normalized;
         var supported = WikiPathwaysServiceMethods.IsOrganismSupported(organism, out normalized);
         Console.WriteLine("Supported: {0} ({1})", supported, normalized);
+        var details = await client.GetPathwayAsync(id);
+        Console.WriteLine("Pathway {0}: {1}, {2}, {3}, revision {4}", details.Id, details.Name, details.Species,
+                          details.Url, details.Revision);
         var bytes = await client.GetPathwayAsAsync(id, 0, format);
         var file = id + "." + format.ToString().ToLowerInvariant();
         File.WriteAllBytes(file, bytes);

@@ -57,6 +57,22 @@ namespace WikiPathways
       return result;
     }
 
+    public async Task<PathwayInfo> GetPathwayAsync(string id, int revision = 0)
+    {
+      var method = WikiPathwaysServiceMethods.GetGetPathwayMethodUri(id, revision);
+      var response = await TryGetResponse(method)
+        .ConfigureAwait(false);
+      var result = await CompleteGetPathwayAsync(response);
+      return result;
+    }
+
+    static async Task<PathwayInfo> CompleteGetPathwayAsync(System.Net.Http.HttpResponseMessage response)
+    {
+      var parser = new ResponseParser(response.Content);
+      var result = await parser.ParsePathwayAsync();
+      return result;
+    }
+
     /// <summary>
     /// Revision 0 and Gpml are the defaults; the body is always decoded as Base64 whatever format
     /// is asked for.

@@ -61,6 +61,19 @@ namespace WikiPathways.Tests
     }
 
     [Fact]
+    public async Task GetsAPathwaysDetailsAtTheNewestRevisionForRevisionZero()
+    {
+      using( var client = new WikiPathwaysClient() )
+      {
+        var pathway = await client.GetPathwayAsync("WP1", 10);
+        Assert.Equal(new[] {"WP1", "Glycolysis", "Homo sapiens", _standIn.Address + "getPathway?pwId=WP1"},
+                     new[] {pathway.Id, pathway.Name, pathway.Species, pathway.Url});
+        Assert.Equal(10, pathway.Revision);
+        Assert.Equal(12, (await client.GetPathwayAsync("WP1")).Revision);
+      }
+    }
+
+    [Fact]
     public async Task GetsThePathwayFileInTheAskedFormat()
     {
       using( var client = new WikiPathwaysClient() )
