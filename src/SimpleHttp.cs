@@ -26,8 +26,8 @@ namespace WikiPathways
 
     void InitializeHttpClient()
     {
-      // Proxy must be set before the HttpClient is created, because the default handler picks up
-      // the default proxy then.
+      // Proxy must be set before the HttpClient is created, because its handler is given the
+      // default proxy then.
       ConfigureConnectionsLimit();
       ConfigureProxy();
       CreateHttpClient();
@@ -41,7 +41,7 @@ namespace WikiPathways
 
     void CreateHttpClient()
     {
-      _client = new HttpClient
+      _client = new HttpClient(new HttpClientHandler {Proxy = WebRequest.DefaultWebProxy})
       {
         BaseAddress = new Uri(_configuration.ServiceAddress), Timeout = _configuration.RequestTimeout
       };

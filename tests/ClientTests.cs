@@ -84,6 +84,24 @@ namespace WikiPathways.Tests
     }
 
     [Fact]
+    public async Task SendsTheCallsThroughTheConfiguredProxy()
+    {
+      var config = WikiPathwaysClientConfiguration.Default;
+      WikiPathwaysServiceMethods.ServicePrefix = "http://wikipathways.test/";
+      config.SetProxy(_standIn.Address, "user", "secret");
+      try
+      {
+        using( var client = new WikiPathwaysClient() )
+          Assert.Equal(new[] {"Danio rerio", "Homo sapiens"}, (await client.ListOrganismsAsync()).OrderBy(s => s));
+      }
+      finally
+      {
+        config.ClearProxy();
+        WikiPathwaysServiceMethods.ServicePrefix = _standIn.Address;
+      }
+    }
+
+    [Fact]
     public void SupportsTheOrganismsThatTheServiceLists()
     {
       string name;
