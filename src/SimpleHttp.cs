@@ -49,8 +49,8 @@ namespace WikiPathways
 
     /// <summary>
     /// Tries up to FailedRequestRetriesCount times, waiting RetryTimeout after each failure; with 5
-    /// and 5 seconds a fully failing call takes about 25 seconds of delays. Any caught exception is
-    /// rethrown as an AggregateException even if a later attempt succeeded.
+    /// and 5 seconds a fully failing call takes about 25 seconds of delays. When no attempt
+    /// succeeded, the caught exceptions are rethrown as an AggregateException.
     /// </summary>
     public async Task<HttpResponseMessage> ExecuteAsync(Uri method)
     {
@@ -76,7 +76,7 @@ namespace WikiPathways
         await Task.Delay(_configuration.RetryTimeout);
         attempt++;
       }
-      if( exceptions.Any() )
+      if( !IsSuccessfull(response) && exceptions.Any() )
         throw new AggregateException(exceptions);
       return response;
     }

@@ -98,8 +98,8 @@ namespace WikiPathways
 
     /// <summary>
     /// Null, non-success and transport failures all end as WikiPathwaysRequestException; the one
-    /// thrown for a bad status is itself caught and wrapped again, so the response details end up
-    /// in InnerException.
+    /// thrown for a bad status carries the response itself, while a transport failure becomes its
+    /// InnerException.
     /// </summary>
     async Task<System.Net.Http.HttpResponseMessage> TryGetResponse(Uri method)
     {
@@ -110,7 +110,7 @@ namespace WikiPathways
           throw new WikiPathwaysRequestException(response);
         return response;
       }
-      catch( Exception exception )
+      catch( Exception exception ) when( !(exception is WikiPathwaysRequestException) )
       {
         throw new WikiPathwaysRequestException(exception);
       }

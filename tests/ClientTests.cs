@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using WikiPathwaysService;
 using Xunit;
 
 namespace WikiPathways.Tests
@@ -112,10 +114,39 @@ namespace WikiPathways.Tests
     }
 
     [Fact]
-    public async Task AnUnknownPathwayFailsTheCall()
+    public async Task AnUnknownPathwayFailsTheCallWithTheResponseDetails()
     {
       using( var client = new WikiPathwaysClient() )
-        await Assert.ThrowsAsync<WikiPathwaysClient.WikiPathwaysRequestException>(() => client.GetPathwayAsAsync("WPX"));
+      {
+        var exception = await Assert.ThrowsAsync<WikiPathwaysClient.WikiPathwaysRequestException>(
+          () => client.GetPathwayAsAsync("WPX"));
+        Assert.Contains("Error: 404", exception.ToString());
+        Assert.Contains(_standIn.Address + "index.php?fileType=gpml&pwId=WPX&revision=0", exception.ToString());
+      }
+    }
+
+    [Fact]
+    public async Task ARetryRescuesACallWhoseFirstAttemptFailed()
+    {
+      var config = WikiPathwaysClientConfiguration.Default;
+      var port = StandIn.FreePort();
+      WikiPathwaysServiceMethods.ServicePrefix = "http://127.0.0.1:" + port + "/";
+      config.RetryTimeout = TimeSpan.FromSeconds(1);
+      try
+      {
+        using( var client = new WikiPathwaysClient() )
+        {
+          var call = client.ListOrganismsAsync();
+          await Task.Delay(300);
+          using( new ServiceStandIn("http://127.0.0.1:" + port + "/") )
+            Assert.Equal(2, (await call).Length);
+        }
+      }
+      finally
+      {
+        config.RetryTimeout = TimeSpan.FromMilliseconds(50);
+        WikiPathwaysServiceMethods.ServicePrefix = _standIn.Address;
+      }
     }
 
     byte[] Stored(string file)
