@@ -129,8 +129,8 @@ namespace WikiPathways.Tests
     public async Task ARetryRescuesACallWhoseFirstAttemptFailed()
     {
       var config = WikiPathwaysClientConfiguration.Default;
-      var port = StandIn.FreePort();
-      WikiPathwaysServiceMethods.ServicePrefix = "http://127.0.0.1:" + port + "/";
+      var address = "http://127.0.0.1:" + StandIn.FreePort() + "/";
+      WikiPathwaysServiceMethods.ServicePrefix = address;
       config.RetryTimeout = TimeSpan.FromSeconds(1);
       try
       {
@@ -138,7 +138,7 @@ namespace WikiPathways.Tests
         {
           var call = client.ListOrganismsAsync();
           await Task.Delay(300);
-          using( new ServiceStandIn("http://127.0.0.1:" + port + "/") )
+          using( new ServiceStandIn(address) )
             Assert.Equal(2, (await call).Length);
         }
       }

@@ -41,8 +41,8 @@ namespace WikiPathwaysService
     void Answer(HttpListenerContext context)
     {
       var query = context.Request.QueryString;
-      var path = context.Request.Url.AbsolutePath;
       var url = context.Request.Url;
+      var path = url.AbsolutePath;
       int revision;
       int.TryParse(query["revision"], out revision);
       XElement answer = null;
