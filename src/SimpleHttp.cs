@@ -63,6 +63,7 @@ namespace WikiPathways
       {
         try
         {
+          response?.Dispose();
           var request = CreateHttpRequestMessage(method);
           response = await ExecuteRequestAsync(request)
             .ConfigureAwait(false);
@@ -102,6 +103,7 @@ namespace WikiPathways
       var request = CreateHttpRequestMessage(new Uri(_configuration.ServiceAddress));
       var response = await ExecuteRequestAsync(request);
       bool result = response != null && response.IsSuccessStatusCode;
+      response?.Dispose();
       return result;
     }
 

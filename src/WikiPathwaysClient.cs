@@ -31,6 +31,7 @@ namespace WikiPathways
         .ConfigureAwait(false);
       var result = await CompleteListOrganisms(response)
         .ConfigureAwait(false);
+      response.Dispose();
       return result;
     }
 
@@ -47,6 +48,7 @@ namespace WikiPathways
       var response = await TryGetResponse(method)
         .ConfigureAwait(false);
       var result = await CompleteListPathwaysAsync(response);
+      response.Dispose();
       return result;
     }
 
@@ -63,6 +65,7 @@ namespace WikiPathways
       var response = await TryGetResponse(method)
         .ConfigureAwait(false);
       var result = await CompleteGetPathwayAsync(response);
+      response.Dispose();
       return result;
     }
 
@@ -83,6 +86,7 @@ namespace WikiPathways
       var response = await TryGetResponse(method)
         .ConfigureAwait(false);
       var result = await CompleteGetPathwayAsAsync(response);
+      response.Dispose();
       return result;
     }
 

@@ -22,6 +22,7 @@ namespace WikiPathways
     private const string GetPathwayAsMethodUri = "index.php";
     private const string GetPathwayAsMethodQueryFormat = "?fileType={0}&pwId={1}&revision={2}&method=getPathwayAs";
     private static List<string> _organismList;
+    private static readonly object _organismListLock = new object();
 
     /// <summary>
     /// Address that every service call is built from. Default value
@@ -58,7 +59,8 @@ namespace WikiPathways
         return true;
 
       // The list is fetched once per process; a failed fetch leaves it empty and it is never
-      // retried. No locking guards concurrent first calls.
+      // retried. Concurrent first calls wait for the fetch.
+      lock(_organismListLock)
       if(_organismList == null)
       {
         _organismList = new List<string>();
