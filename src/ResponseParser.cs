@@ -30,12 +30,12 @@ namespace WikiPathways
 
     public async Task<string[]> ParseOrganismsListAsync()
     {
-      var result = await ParseResponse(CreateOrganismsListAsync, new string[0])
+      var result = await ParseResponse(CreateOrganismsList, new string[0])
         .ConfigureAwait(false);
       return result;
     }
 
-    static string[] CreateOrganismsListAsync(XElement xml)
+    static string[] CreateOrganismsList(XElement xml)
     {
       var elementName = xml.GetElementName(OrganismElementName);
       var result = xml.Descendants(elementName)
@@ -46,12 +46,12 @@ namespace WikiPathways
 
     public async Task<PathwayInfo[]> ParsePathwaysListAsync()
     {
-      var result = await ParseResponse(CreatePathwayInfosAsync, new PathwayInfo[0])
+      var result = await ParseResponse(CreatePathwayInfos, new PathwayInfo[0])
         .ConfigureAwait(false);
       return result;
     }
 
-    static PathwayInfo[] CreatePathwayInfosAsync(XElement xml)
+    static PathwayInfo[] CreatePathwayInfos(XElement xml)
     {
       var elementName = xml.GetElementName(PathwayElementName);
       var result = xml.Descendants(elementName)
@@ -67,11 +67,11 @@ namespace WikiPathways
       return result;
     }
 
-    static PathwayInfo SelectPathwayInfo(XElement arg)
+    static PathwayInfo SelectPathwayInfo(XElement xml)
     {
       // Reads the first pathway child only; a missing child makes CreatePathwayInfo receive null.
-      var elementName = arg.GetElementName("pathway");
-      return CreatePathwayInfo(arg.Element(elementName));
+      var elementName = xml.GetElementName("pathway");
+      return CreatePathwayInfo(xml.Element(elementName));
     }
 
     /// <summary>

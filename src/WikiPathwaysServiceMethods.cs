@@ -32,7 +32,7 @@ namespace WikiPathways
 
     public static Uri GetListOrganismsMethodUri()
     {
-      Uri uri = CreateRelativeUri(ListOrganismsMethodUri);
+      Uri uri = CreateMethodUri(ListOrganismsMethodUri);
       return uri;
     }
 
@@ -123,28 +123,27 @@ namespace WikiPathways
       // Organism is inserted without URL escaping; null or empty lists all pathways.
       if(!string.IsNullOrEmpty(organism))
         formatted += string.Format(ListPathwaysMethodQueryFormat, organism);
-      Uri uri = CreateRelativeUri(formatted);
+      Uri uri = CreateMethodUri(formatted);
       return uri;
     }
 
     public static Uri GetGetPathwayMethodUri(string id, int revision)
     {
-      Uri uri = CreateRelativeUri(GetPathwayMethodUri + string.Format(GetPathwayMethodQueryFormat, id, revision));
+      Uri uri = CreateMethodUri(GetPathwayMethodUri + string.Format(GetPathwayMethodQueryFormat, id, revision));
       return uri;
     }
 
-    private static Uri CreateRelativeUri(string uriString)
+    private static Uri CreateMethodUri(string uriString)
     {
-      // Despite the name this always builds an absolute URI from ServicePrefix.
       return new Uri(ServicePrefix + uriString, UriKind.Absolute);
     }
 
     public static Uri GetGetPathwayAsMethodUri(string id, int revision, PathwayFormat format)
     {
       // Query becomes e.g. "?fileType=png&pwId=WP1&revision=0&method=getPathwayAs".
-      Uri uri = CreateRelativeUri(GetPathwayAsMethodUri +
-                                  string.Format(GetPathwayAsMethodQueryFormat, format.ToString().ToLowerInvariant(),
-                                                id, revision));
+      Uri uri = CreateMethodUri(GetPathwayAsMethodUri +
+                                string.Format(GetPathwayAsMethodQueryFormat, format.ToString().ToLowerInvariant(),
+                                              id, revision));
       return uri;
     }
   }

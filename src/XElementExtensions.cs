@@ -48,11 +48,11 @@ namespace WikiPathways
     /// <summary>
     /// An unbound prefix falls back to no namespace, so lookups still match unqualified elements.
     /// </summary>
-    public static XName GetElementName(this XElement container, string organismElementName, string nsPrefix = DefaultNamespacePrefix)
+    public static XName GetElementName(this XElement container, string elementName, string nsPrefix = DefaultNamespacePrefix)
     {
       XNamespace ns = container.GetNamespaceOfPrefix(nsPrefix);
       var xmlns = ns == null ? string.Empty : ns.NamespaceName;
-      return XName.Get(organismElementName, xmlns);
+      return XName.Get(elementName, xmlns);
     }
   
     }
