@@ -88,8 +88,7 @@ namespace WikiPathways
         // Checking Length assumes a seekable stream; an empty body yields def instead of an XML
         // parse error.
         if( stream.Length == 0 )
-          return await Task.FromResult(def)
-                           .ConfigureAwait(false);
+          return def;
         using( var reader = await GetReaderAsync(stream)
           .ConfigureAwait(false) )
         {

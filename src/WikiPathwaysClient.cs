@@ -35,7 +35,7 @@ namespace WikiPathways
       return result;
     }
 
-    static async Task<string[]> CompleteListOrganisms(System.Net.Http.HttpResponseMessage response)
+    static async Task<string[]> CompleteListOrganisms(HttpResponseMessage response)
     {
       var parser = new ResponseParser(response.Content);
       var organisms = await parser.ParseOrganismsListAsync();
@@ -52,7 +52,7 @@ namespace WikiPathways
       return result;
     }
 
-    static async Task<PathwayInfo[]> CompleteListPathwaysAsync(System.Net.Http.HttpResponseMessage response)
+    static async Task<PathwayInfo[]> CompleteListPathwaysAsync(HttpResponseMessage response)
     {
       var parser = new ResponseParser(response.Content);
       var result = await parser.ParsePathwaysListAsync();
@@ -69,7 +69,7 @@ namespace WikiPathways
       return result;
     }
 
-    static async Task<PathwayInfo> CompleteGetPathwayAsync(System.Net.Http.HttpResponseMessage response)
+    static async Task<PathwayInfo> CompleteGetPathwayAsync(HttpResponseMessage response)
     {
       var parser = new ResponseParser(response.Content);
       var result = await parser.ParsePathwayAsync();
@@ -90,10 +90,7 @@ namespace WikiPathways
       return result;
     }
 
-    /// <summary>
-    /// Non-static only by form; it uses no instance state.
-    /// </summary>
-    async Task<byte[]> CompleteGetPathwayAsAsync(System.Net.Http.HttpResponseMessage response)
+    static async Task<byte[]> CompleteGetPathwayAsAsync(HttpResponseMessage response)
     {
       var parser = new ResponseParser(response.Content);
       var result = await parser.ParsePathwayGpmlAsync();
@@ -105,7 +102,7 @@ namespace WikiPathways
     /// thrown for a bad status carries the response itself, while a transport failure becomes its
     /// InnerException.
     /// </summary>
-    async Task<System.Net.Http.HttpResponseMessage> TryGetResponse(Uri method)
+    async Task<HttpResponseMessage> TryGetResponse(Uri method)
     {
       try
       {

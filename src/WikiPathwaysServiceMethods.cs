@@ -97,10 +97,10 @@ namespace WikiPathways
             }
           }
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
-          TACLibrary.Logger.Log("Unable to get wikipathway organism list.");
-          TACLibrary.Logger.LogException(ex);
+          Logger.Log("Unable to get wikipathway organism list.");
+          Logger.LogException(ex);
         }
       }
 
