@@ -72,8 +72,8 @@ namespace WikiPathways
         {
           exceptions.Add(exception);
         }
-          // Only status 200 stops the loop; a timed-out request yields null and is retried.
-          if( IsSuccessfull(response) ) break;
+        // Only status 200 stops the loop; a timed-out request yields null and is retried.
+        if( IsSuccessfull(response) ) break;
         await Task.Delay(_configuration.RetryTimeout);
         attempt++;
       }

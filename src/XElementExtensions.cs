@@ -54,6 +54,5 @@ namespace WikiPathways
       var xmlns = ns == null ? string.Empty : ns.NamespaceName;
       return XName.Get(elementName, xmlns);
     }
-  
-    }
+  }
 }
